@@ -1,0 +1,1 @@
+<%@ Page Language="C#" CodeFile="ExcelTable.aspx.cs" Inherits="Includes_ExcelTable" %>
