@@ -28,6 +28,7 @@
 </head>
 <body>
     <form id="form1" runat="server">
+        <asp:ScriptManager ID="ScriptManager1" runat="server" />
         <input type="hidden" id="__EVENTTARGET_FNC" name="__EVENTTARGET_FNC" value="" />
         <input type="hidden" id="__EVENTARGUMENT_FNC" name="__EVENTARGUMENT_FNC" value="" />
         <div class="contenido">
