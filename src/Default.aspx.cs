@@ -2,6 +2,9 @@ using System;
 using System.Configuration;
 using RALVAVEX.GRSalas.BC;
 
+// Contiene el sustituto del inicio de sesión corporativo (que no se reconstruye): entra el usuario
+// que indica el web.config.
+
 /// <summary>
 /// Página de inicio: abre la sesión del usuario y guarda en ella la reserva que edita la
 /// periodicidad, cuyas repeticiones lista.
@@ -17,8 +20,7 @@ public partial class _Default : PageBase
     {
         if (Session["USUARIO_SESION"] == null)
         {
-            // Sustituto del inicio de sesión corporativo, que no se reconstruye: entra el usuario
-            // que indica el web.config.
+            // Sustituto del inicio de sesión corporativo.
             Session["IDIOMA"] = ConfigurationManager.AppSettings["Idioma"];
             Session["USUARIO_SESION"] = new USUARIO
             {

@@ -14,10 +14,6 @@ public partial class Includes_ExcelTable : PageBase
     {
         IList datos = (IList)GetSessionObject("__dataToExportToExcel__");
         object informe = GetSessionObject("Report");
-        if (datos == null || informe == null)
-        {
-            Response.Redirect("~/SessionTimeOut.aspx");
-        }
 
         PropertyInfo[] columnas = datos.GetType().GetGenericArguments()[0].GetProperties();
         StringBuilder tabla = new StringBuilder("<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\" /></head><body><table border=\"1\"><tr>");

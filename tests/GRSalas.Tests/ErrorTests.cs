@@ -18,7 +18,7 @@ namespace GRSalas.Tests
         }
 
         [Fact]
-        public void UnErrorSeMuestraSeEnviaPorCorreoYSeBorra()
+        public async Task UnErrorSeMuestraSeEnviaPorCorreoYSeBorra()
         {
             Task<string> correo = ServidorCorreo.RecibirAsync();
             Navegador navegador = new Navegador(sitio).Abrir("Default.aspx").Abrir("Periodicidad.aspx");
@@ -31,10 +31,10 @@ namespace GRSalas.Tests
             Assert.StartsWith("System.Web.HttpUnhandledException", detalle);
             Assert.Contains("System.Exception: Year, Month, and Day parameters describe an un-representable DateTime.", detalle);
 
-            Assert.True(correo.Wait(TimeSpan.FromSeconds(30)), "No ha llegado el correo del error");
-            Assert.Contains("Subject: Excepcion Lanzada en GRSalas", correo.Result);
-            Assert.Contains("To: soporte@localhost", correo.Result);
-            string cuerpo = Encoding.UTF8.GetString(Convert.FromBase64String(string.Concat(correo.Result.Split("\n\n", 2)[1].Split('\n').Select(l => l.Trim()))));
+            string mensaje = await correo.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Contains("Subject: Excepcion Lanzada en GRSalas", mensaje);
+            Assert.Contains("To: soporte@localhost", mensaje);
+            string cuerpo = Encoding.UTF8.GetString(Convert.FromBase64String(string.Concat(mensaje.Split("\n\n", 2)[1].Split('\n').Select(l => l.Trim()))));
             Assert.Contains("<b>Identificador y Usuario --> </b> 1 - Ana García López", cuerpo);
             Assert.Contains("<b>EXCEPCION --> </b> System.Web.HttpUnhandledException", cuerpo);
 
