@@ -58,16 +58,11 @@ namespace GRSalas.Tests
 
         public string Url(string ruta) => "http://127.0.0.1:" + Puerto + "/" + ruta;
 
-        public void Sql(string sql)
-        {
-            Process p = Iniciar("sqlite3", Path.Combine(Copia, "App_Data", "GRSalas.db"), sql);
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
-        }
+        public void Sql(string sql) => Ejecutar("sqlite3", Path.Combine(Copia, "App_Data", "GRSalas.db"), sql);
 
-        private void Ejecutar(string programa, string argumentos)
+        private void Ejecutar(string programa, string argumentos, string entrada = null)
         {
-            Process p = Iniciar(programa, argumentos);
+            Process p = Iniciar(programa, argumentos, entrada);
             p.WaitForExit();
             Assert.Equal(0, p.ExitCode);
         }
