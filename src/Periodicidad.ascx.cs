@@ -308,7 +308,10 @@ public class Periodicidad : PageBase
                             this.txtIntervaloMesesElDia.Numero = 1;
                             if (objeto.ORDEN_MES != null)
                             {
-                                this.cboOrdenMes.SelectedValue = objeto.ORDEN_MES.Value.ToString();
+                                // -1 is how "last", the dropdown's 5, is stored. The weekday is
+                                // the flag that CalculaDiaMensual set, Monday (1) to Sunday (7).
+                                this.cboOrdenMes.SelectedValue = objeto.ORDEN_MES.Value == -1 ? "5" : objeto.ORDEN_MES.Value.ToString();
+                                this.cboDiasSemana.SelectedValue = (Array.IndexOf(new bool?[] { objeto.DIAS_SEMANA_MO, objeto.DIAS_SEMANA_TU, objeto.DIAS_SEMANA_WE, objeto.DIAS_SEMANA_TH, objeto.DIAS_SEMANA_FR, objeto.DIAS_SEMANA_SA, objeto.DIAS_SEMANA_SU }, true) + 1).ToString();
                             }
                         }
                         else
@@ -445,10 +448,9 @@ public class Periodicidad : PageBase
                                 int intervaloMeses = int.Parse(this.txtIntervaloMesesElDia.Numero.Value.ToString());
                                 repeticiones = int.Parse(this.txtNumeroRepeticiones.Numero.Value.ToString());
                                 int diaSemana = fechaInicio.Value.Day;
-                                // new DateTime throws if diaInicio does not exist in the start
-                                // month, for example 31 in April. The exception is rethrown by the
-                                // catch below.
-                                DateTime fechaInicioRec = new DateTime(fechaInicioAux.Year, fechaInicioAux.Month, diaInicio);
+                                // A day that the start month does not have, for example 31 in
+                                // April, falls on the month's last day.
+                                DateTime fechaInicioRec = new DateTime(fechaInicioAux.Year, fechaInicioAux.Month, Math.Min(diaInicio, DateTime.DaysInMonth(fechaInicioAux.Year, fechaInicioAux.Month)));
                                 for (int i = 0; i < repeticiones; i++)
                                 {
                                     // If the chosen day has not passed yet in the start month, the
@@ -463,9 +465,11 @@ public class Periodicidad : PageBase
                                     else
                                     {
                                         // Each date is built from the previous one, and AddMonths
-                                        // clamps to the month's last day. After a clamp (31/01
-                                        // becomes 28/02), later occurrences keep the shorter day.
+                                        // clamps to the month's last day. The chosen day is set
+                                        // again, so after a clamp (31/01 becomes 28/02) the next
+                                        // occurrence is 31/03 and not 28/03.
                                         fechaInicioRec = fechaInicioRec.AddMonths(intervaloMeses);
+                                        fechaInicioRec = fechaInicioRec.AddDays(Math.Min(diaInicio, DateTime.DaysInMonth(fechaInicioRec.Year, fechaInicioRec.Month)) - fechaInicioRec.Day);
                                         fechaInicioAux = fechaInicioRec;
                                     }
                                     if (guardarRepeticiones)
@@ -584,15 +588,15 @@ public class Periodicidad : PageBase
                             if (obtenerDia.DayOfWeek == DayOfWeek.Monday)
                             {
                                 // For Monday the first-month check comes before the order count.
-                                // The other weekdays count first, but either way the first match
-                                // in the month is what gets compared with fechaInicio.
+                                // The other weekdays count first, but either way the ordenMes-th
+                                // match in the month is what gets compared with fechaInicio.
                                 fechaAux = new DateTime(fechaAux.Year, fechaAux.Month, j);
-                                if (i == 0 && !primerRegistro.HasValue)
+                                if (i == 0 && !primerRegistro.HasValue && orden == ordenMes)
                                 {
                                     primerRegistro = fechaAux;
-                                    // The first matching weekday of the first month is earlier
-                                    // than the chosen start, so this month cannot begin the
-                                    // series. cambiaPeriodo stays true for the rest of this call,
+                                    // The first month's occurrence is earlier than the chosen
+                                    // start, so this month cannot begin the series.
+                                    // cambiaPeriodo stays true for the rest of this call,
                                     // no repetition is saved here, and the whole calculation is
                                     // redone from the first day of the month intervalo months
                                     // after fechaInicio.
@@ -631,7 +635,7 @@ public class Periodicidad : PageBase
                                     orden++;
                                 }
                                 fechaAux = new DateTime(fechaAux.Year, fechaAux.Month, j);
-                                if (i == 0 && !primerRegistro.HasValue)
+                                if (i == 0 && !primerRegistro.HasValue && cambiaPeriodoRep)
                                 {
                                     primerRegistro = fechaAux;
                                     if (primerRegistro < fechaInicio)
@@ -658,7 +662,7 @@ public class Periodicidad : PageBase
                                     orden++;
                                 }
                                 fechaAux = new DateTime(fechaAux.Year, fechaAux.Month, j);
-                                if (i == 0 && !primerRegistro.HasValue)
+                                if (i == 0 && !primerRegistro.HasValue && cambiaPeriodoRep)
                                 {
                                     primerRegistro = fechaAux;
                                     if (primerRegistro < fechaInicio)
@@ -685,7 +689,7 @@ public class Periodicidad : PageBase
                                     orden++;
                                 }
                                 fechaAux = new DateTime(fechaAux.Year, fechaAux.Month, j);
-                                if (i == 0 && !primerRegistro.HasValue)
+                                if (i == 0 && !primerRegistro.HasValue && cambiaPeriodoRep)
                                 {
                                     primerRegistro = fechaAux;
                                     if (primerRegistro < fechaInicio)
@@ -712,7 +716,7 @@ public class Periodicidad : PageBase
                                     orden++;
                                 }
                                 fechaAux = new DateTime(fechaAux.Year, fechaAux.Month, j);
-                                if (i == 0 && !primerRegistro.HasValue)
+                                if (i == 0 && !primerRegistro.HasValue && cambiaPeriodoRep)
                                 {
                                     primerRegistro = fechaAux;
                                     if (primerRegistro < fechaInicio)
@@ -739,7 +743,7 @@ public class Periodicidad : PageBase
                                     orden++;
                                 }
                                 fechaAux = new DateTime(fechaAux.Year, fechaAux.Month, j);
-                                if (i == 0 && !primerRegistro.HasValue)
+                                if (i == 0 && !primerRegistro.HasValue && cambiaPeriodoRep)
                                 {
                                     primerRegistro = fechaAux;
                                     if (primerRegistro < fechaInicio)
@@ -766,7 +770,7 @@ public class Periodicidad : PageBase
                                     orden++;
                                 }
                                 fechaAux = new DateTime(fechaAux.Year, fechaAux.Month, j);
-                                if (i == 0 && !primerRegistro.HasValue)
+                                if (i == 0 && !primerRegistro.HasValue && cambiaPeriodoRep)
                                 {
                                     primerRegistro = fechaAux;
                                     if (primerRegistro < fechaInicio)
@@ -788,6 +792,12 @@ public class Periodicidad : PageBase
                     {
                         break;
                     }
+                }
+                // A first month with fewer matches than ordenMes has its last match as occurrence.
+                if (i == 0 && !primerRegistro.HasValue)
+                {
+                    primerRegistro = fechaAux;
+                    cambiaPeriodo = primerRegistro < fechaInicio;
                 }
                 if (!cambiaPeriodo)
                 {
@@ -811,7 +821,7 @@ public class Periodicidad : PageBase
             if (cambiaPeriodo)
             {
                 // For example, a start of 20/01 with intervalo 2 restarts at 01/03. The recursion
-                // goes one level deeper each time the first match lands before that new start
+                // goes one level deeper each time the occurrence lands before that new start
                 // date.
                 DateTime fechaAux2 = fechaInicio.AddMonths(intervalo).Date;
                 fechaAux2 = new DateTime(fechaAux2.Year, fechaAux2.Month, 1);

@@ -40,9 +40,10 @@ namespace GRSalas.Tests
         [InlineData("S", "10/03/2027", "10/03/2027", "24/03/2027", "chkMiercoles=on", "chkViernes=on", "txtIntervaloSemanas$txtNumero=2", "txtNumeroRepeticiones$txtNumero=3")]
         [InlineData("S", "10/03/2027", "10/03/2027", "10/03/2027", "txtNumeroRepeticiones$txtNumero=3")]
         [InlineData("M", "20/03/2027", "15/04/2027", "15/06/2027", "txtDiaMes$txtNumero=15", "txtNumeroRepeticiones$txtNumero=3")]
-        [InlineData("M", "01/01/2027", "31/01/2027", "28/03/2027", "txtDiaMes$txtNumero=31", "txtNumeroRepeticiones$txtNumero=3")]
-        [InlineData("M", "01/03/2027", null, "13/04/2027", "Mensual=rdbMensualOpcion2", "cboOrdenMes=2", "cboDiasSemana=2", "txtNumeroRepeticiones$txtNumero=2")]
-        [InlineData("M", "01/03/2027", null, "26/03/2027", "Mensual=rdbMensualOpcion2", "cboOrdenMes=5", "cboDiasSemana=5")]
+        [InlineData("M", "01/01/2027", "31/01/2027", "31/03/2027", "txtDiaMes$txtNumero=31", "txtNumeroRepeticiones$txtNumero=3")]
+        [InlineData("M", "01/04/2027", "30/04/2027", "31/05/2027", "txtDiaMes$txtNumero=31", "txtNumeroRepeticiones$txtNumero=2")]
+        [InlineData("M", "05/03/2027", "09/03/2027", "13/04/2027", "Mensual=rdbMensualOpcion2", "cboOrdenMes=2", "cboDiasSemana=2", "txtNumeroRepeticiones$txtNumero=2")]
+        [InlineData("M", "01/03/2027", "26/03/2027", "26/03/2027", "Mensual=rdbMensualOpcion2", "cboOrdenMes=5", "cboDiasSemana=5")]
         [InlineData("M", "20/01/2027", "01/03/2027", "03/05/2027", "Mensual=rdbMensualOpcion2", "cboOrdenMes=1", "cboDiasSemana=1", "txtInteravaloMeses$txtNumero=2", "txtNumeroRepeticiones$txtNumero=2")]
         public void CadaCambioRecalculaLaFechaFinYMueveElInicio(string frecuencia, string inicio, string inicioEsperado, string finEsperado, params string[] campos)
         {
@@ -68,6 +69,16 @@ namespace GRSalas.Tests
             Assert.Contains("<option selected=\"selected\" value=\"S\">", navegador.Html);
             Assert.Equal(new[] { "divSemanal" }, Paneles.Where(p => navegador.Html.Contains("id=\"" + p + "\"")));
             Assert.Equal(new[] { "chkMiercoles", "chkViernes" }, Regex.Matches(navegador.Html, "name=\"(chk\\w+)\" checked=").Select(m => m.Groups[1].Value));
+        }
+
+        [Fact]
+        public void ElEditorVuelveAMostrarElUltimoDiaDeLaSemanaDelMes()
+        {
+            Navegador navegador = Editar("M", "dpFechaInicio$TextBoxResultado=01/03/2027", "Mensual=rdbMensualOpcion2", "cboOrdenMes=5", "cboDiasSemana=5",
+                "txtNumeroRepeticiones$txtNumero=2", "txtHoraInicio$txtHora=09:00", "txtHoraFin$txtHora=10:00");
+            navegador.Enviar("btnGuardar=Guardar");
+            navegador.Abrir("Periodicidad.aspx");
+            Assert.Equal(new[] { "5", "5" }, Regex.Matches(navegador.Html, "<option selected=\"selected\" value=\"(\\d)\"").Select(m => m.Groups[1].Value));
         }
 
         [Fact]
