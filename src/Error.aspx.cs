@@ -23,12 +23,13 @@ public partial class Error : PageBase
         if (!IsPostBack)
         {
             // The session copy of the error takes priority. The application copy is stored per
-            // user name, which keeps errors visible when the session has no copy.
+            // user name, which keeps errors visible when the session has no copy. Anonymous users
+            // all share the empty name, so only a signed-in user reads it.
             if (Session["__LAST_ERROR__"] != null)
             {
                 exception = (Exception)Session["__LAST_ERROR__"];
             }
-            else if (Application[Context.User.Identity.Name + "__LAST_ERROR__"] != null)
+            else if (Context.User.Identity.IsAuthenticated && Application[Context.User.Identity.Name + "__LAST_ERROR__"] != null)
             {
                 exception = (Exception)Application[Context.User.Identity.Name
                     + "__LAST_ERROR__"];
@@ -42,7 +43,7 @@ public partial class Error : PageBase
                 //Para ello hay que establecer MostrarDetalleError a false en el web.config
                 if (System.Configuration.ConfigurationManager.AppSettings["MostrarDetalleError"].ToString() == "true")
                 {
-                    lblDescError.Text = lblDetalle;
+                    lblDescError.Text = HttpUtility.HtmlEncode(lblDetalle);
                 }
                 else
                 {
@@ -71,10 +72,10 @@ public partial class Error : PageBase
 
                 if (exception.InnerException != null)
                 {
-                    // Source and target are taken from the inner exception. If the inner exception
-                    // has no TargetSite, the ToString call throws.
-                    sObjectSource = exception.InnerException.Source.ToString();
-                    sObjectTarget = exception.InnerException.TargetSite.ToString();
+                    // Source and target are taken from the inner exception. One that was never
+                    // thrown has neither, so they are converted without calling their ToString.
+                    sObjectSource = Convert.ToString(exception.InnerException.Source);
+                    sObjectTarget = Convert.ToString(exception.InnerException.TargetSite);
                 }
                 else
                 {

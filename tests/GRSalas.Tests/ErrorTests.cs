@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -22,14 +24,15 @@ namespace GRSalas.Tests
         {
             Task<string> correo = ServidorCorreo.RecibirAsync();
             Navegador navegador = new Navegador(sitio).Abrir("Default.aspx").Abrir("Periodicidad.aspx");
-            navegador.Enviar("__EVENTTARGET=cboFrecuencia", "cboFrecuencia=M");
-            // El día 31 no existe en abril: el cálculo falla y lleva a la página de error.
-            navegador.Enviar("__EVENTTARGET_FNC=calcularDatos", "txtDiaMes$txtNumero=31", "dpFechaInicio$TextBoxResultado=01/04/2027");
+            // El 31 de abril no existe: el cálculo falla y lleva a la página de error.
+            navegador.Enviar("__EVENTTARGET_FNC=calcularDatos", "dpFechaInicio$TextBoxResultado=31/04/2027");
 
             Assert.EndsWith("/Error.aspx", navegador.Url);
             string detalle = Regex.Match(navegador.Html, "<span id=\"lblDescError\">(.*?)</span>", RegexOptions.Singleline).Groups[1].Value;
             Assert.StartsWith("System.Web.HttpUnhandledException", detalle);
-            Assert.Contains("System.Exception: Year, Month, and Day parameters describe an un-representable DateTime.", detalle);
+            Assert.Contains("System.Exception: String was not recognized as a valid DateTime.", detalle);
+            Assert.Contains(" in &lt;", detalle);
+            Assert.DoesNotContain("<", detalle);
 
             string mensaje = await correo.WaitAsync(TimeSpan.FromSeconds(30));
             Assert.Contains("Subject: Excepcion Lanzada en GRSalas", mensaje);
@@ -40,6 +43,17 @@ namespace GRSalas.Tests
 
             navegador.Abrir("Error.aspx");
             Assert.Contains("<span id=\"lblDescError\"></span>", navegador.Html);
+        }
+
+        [Fact]
+        public async Task OtroVisitanteNoVeElErrorDeUnaPeticionSinSesion()
+        {
+            HttpClient sinRedireccion = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            sinRedireccion.DefaultRequestHeaders.UserAgent.ParseAdd("Pruebas");
+            // Sin sesión el editor falla; quien la hizo aún no ha ido a la página de error.
+            Assert.Equal(HttpStatusCode.Found, (await sinRedireccion.GetAsync(sitio.Url("Periodicidad.aspx"))).StatusCode);
+
+            Assert.Contains("<span id=\"lblDescError\"></span>", new Navegador(sitio).Abrir("Error.aspx").Html);
         }
     }
 }
