@@ -116,9 +116,9 @@ public partial class ExportarLogOperacionesSalas : PageBase
     protected void Excel_Click(object sender, EventArgs e)
     {
         // An empty start or end date picker leaves the range open on that side. The start falls
-        // back to 1900-01-01, which keeps it inside the SQL datetime range, and the end falls back
-        // to DateTime.MaxValue.
-        DateTime fechaInicio = new DateTime(1900, 01, 01), fechaFin = DateTime.MaxValue;
+        // back to 1900-01-01 and the end to 9999-12-31, which keeps both inside the SQL datetime
+        // range (DateTime.MaxValue rounds past it).
+        DateTime fechaInicio = new DateTime(1900, 01, 01), fechaFin = new DateTime(9999, 12, 31);
 
         if (dpFechaInicio.Fecha != null)
             fechaInicio = (DateTime)dpFechaInicio.Fecha;
