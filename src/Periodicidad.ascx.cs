@@ -469,7 +469,7 @@ public class Periodicidad : PageBase
                                         // again, so after a clamp (31/01 becomes 28/02) the next
                                         // occurrence is 31/03 and not 28/03.
                                         fechaInicioRec = fechaInicioRec.AddMonths(intervaloMeses);
-                                        fechaInicioRec = fechaInicioRec.AddDays(Math.Min(diaInicio, DateTime.DaysInMonth(fechaInicioRec.Year, fechaInicioRec.Month)) - fechaInicioRec.Day);
+                                        fechaInicioRec = new DateTime(fechaInicioRec.Year, fechaInicioRec.Month, Math.Min(diaInicio, DateTime.DaysInMonth(fechaInicioRec.Year, fechaInicioRec.Month)));
                                         fechaInicioAux = fechaInicioRec;
                                     }
                                     if (guardarRepeticiones)
