@@ -101,10 +101,9 @@ public class Periodicidad : PageBase
     {
         try
         {
-            System.Globalization.CultureInfo culture = new System.Globalization.CultureInfo(Session["IDIOMA"].ToString());
             Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(Session["IDIOMA"].ToString());
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(Session["IDIOMA"].ToString());
-            this.formatoFecha = Thread.CurrentThread.CurrentUICulture.DateTimeFormat.ShortDatePattern.ToString();
+            this.formatoFecha = Thread.CurrentThread.CurrentUICulture.DateTimeFormat.ShortDatePattern;
             // Month-first short date patterns map to a month-first picker format, and every other
             // pattern to day-first. The picker values use its own tokens, where "mm" is the month.
             switch (this.formatoFecha)
@@ -214,7 +213,7 @@ public class Periodicidad : PageBase
 
             if (objeto.REPETICIONES != null)
             {
-                this.txtNumeroRepeticiones.Numero = int.Parse(objeto.REPETICIONES.Value.ToString());
+                this.txtNumeroRepeticiones.Numero = objeto.REPETICIONES.Value;
             }
             else
             {
@@ -371,8 +370,8 @@ public class Periodicidad : PageBase
                     // Daily series: repeticiones dates, each intervalo days apart, starting on the
                     // picked date.
                     case "d":
-                        intervalo = int.Parse(this.txtIntervaloDias.Numero.Value.ToString());
-                        repeticiones = int.Parse(this.txtNumeroRepeticiones.Numero.Value.ToString());
+                        intervalo = this.txtIntervaloDias.Numero.Value;
+                        repeticiones = this.txtNumeroRepeticiones.Numero.Value;
                         DateTime fh = fechaInicio.Value;
                         for (int i = 0; i < repeticiones; i++)
                         {
@@ -398,7 +397,7 @@ public class Periodicidad : PageBase
                             this.txtFechaFin.Text = fechaInicio.Value.AddDays((intervalo * (repeticiones - 1))).ToShortDateString();
                         }
                         this.dpFechaInicio.TextBoxResultado.Text = fechaInicio.Value.ToShortDateString();
-                        this.dpFechaInicio.Fecha = new DateTime(fechaInicio.Value.Year, int.Parse(fechaInicio.Value.Month.ToString("00")), int.Parse(fechaInicio.Value.Day.ToString("00")));
+                        this.dpFechaInicio.Fecha = new DateTime(fechaInicio.Value.Year, fechaInicio.Value.Month, fechaInicio.Value.Day);
                         break;
                     case "s":
                         // repeticiones is still the local default of 1 here, so this branch is not
@@ -444,9 +443,9 @@ public class Periodicidad : PageBase
                         {
                             if (this.txtDiaMes.Numero != null && this.txtIntervaloMesesElDia.Numero != null)
                             {
-                                int diaInicio = int.Parse(this.txtDiaMes.Numero.Value.ToString());
-                                int intervaloMeses = int.Parse(this.txtIntervaloMesesElDia.Numero.Value.ToString());
-                                repeticiones = int.Parse(this.txtNumeroRepeticiones.Numero.Value.ToString());
+                                int diaInicio = this.txtDiaMes.Numero.Value;
+                                int intervaloMeses = this.txtIntervaloMesesElDia.Numero.Value;
+                                repeticiones = this.txtNumeroRepeticiones.Numero.Value;
                                 int diaSemana = fechaInicio.Value.Day;
                                 // A day that the start month does not have, for example 31 in
                                 // April, falls on the month's last day.
@@ -481,7 +480,7 @@ public class Periodicidad : PageBase
                                     if (i == 0)
                                     {
                                         this.dpFechaInicio.TextBoxResultado.Text = fechaInicioRec.ToShortDateString();
-                                        this.dpFechaInicio.Fecha = new DateTime(fechaInicioRec.Year, int.Parse(fechaInicioRec.Month.ToString("00")), int.Parse(fechaInicioRec.Day.ToString("00")));
+                                        this.dpFechaInicio.Fecha = new DateTime(fechaInicioRec.Year, fechaInicioRec.Month, fechaInicioRec.Day);
                                     }
                                 }
                                 this.txtFechaFin.Text = fechaInicioAux.ToShortDateString();
@@ -532,7 +531,7 @@ public class Periodicidad : PageBase
             itemRepeticion.ID_REPETICION = numeroRepeticion;
             itemRepeticion.ID_SALA = obj.ID_SALA;
             // Every new occurrence starts in state 'P'.
-            itemRepeticion.ESTADO = char.Parse("P");
+            itemRepeticion.ESTADO = 'P';
             obj.RESERVA_REPETICION.Add(itemRepeticion);
             this.SetSessionObject("RESERVA", obj);
         }
@@ -560,8 +559,8 @@ public class Periodicidad : PageBase
             //Orden y dia-semana son 1,2,3,4 es decir la semana del mes y siempre empezando por 1  L-D 1,2,3,4,5,6,7
             int ordenMes = int.Parse(this.cboOrdenMes.SelectedValue);
             string diaSemana = this.cboDiasSemana.SelectedValue;
-            intervalo = int.Parse(this.txtInteravaloMeses.Numero.Value.ToString());
-            repeticiones = int.Parse(this.txtNumeroRepeticiones.Numero.Value.ToString());
+            intervalo = this.txtInteravaloMeses.Numero.Value;
+            repeticiones = this.txtNumeroRepeticiones.Numero.Value;
             bool cambiaPeriodo = false;
             // Scanning always starts from day 1 of the start month. Only year and month are then
             // used by the inner loop, so the day left over from a previous match does no harm
@@ -573,9 +572,7 @@ public class Periodicidad : PageBase
                 int orden = 1;
                 if (i > 0)
                 {
-                    // This is the same as AddMonths(intervalo). For example, intervalo 3 moves
-                    // from March to June.
-                    fechaAux = fechaAux.AddMonths(1 + (intervalo - 1));
+                    fechaAux = fechaAux.AddMonths(intervalo);
                 }
                 bool cambiaPeriodoRep = false;
                 for (int j = 1; j <= DateTime.DaysInMonth(fechaAux.Year, fechaAux.Month); j++)
@@ -813,7 +810,7 @@ public class Periodicidad : PageBase
             if (primerRegistro.HasValue)
             {
                 this.dpFechaInicio.TextBoxResultado.Text = primerRegistro.Value.ToShortDateString();
-                this.dpFechaInicio.Fecha = new DateTime(primerRegistro.Value.Year, int.Parse(primerRegistro.Value.Month.ToString("00")), int.Parse(primerRegistro.Value.Day.ToString("00")));
+                this.dpFechaInicio.Fecha = new DateTime(primerRegistro.Value.Year, primerRegistro.Value.Month, primerRegistro.Value.Day);
             }
             // The chosen weekday code is kept in session under "DiaSemana" for use outside this
             // method.
@@ -846,8 +843,8 @@ public class Periodicidad : PageBase
         {
             DateTime? fechaInicio = this.dpFechaInicio.Fecha;
             DateTime fechaAux = fechaInicio.Value;
-            int intervalo = int.Parse(this.txtIntervaloSemanas.Numero.Value.ToString());
-            int repeticiones = int.Parse(this.txtNumeroRepeticiones.Numero.Value.ToString());
+            int intervalo = this.txtIntervaloSemanas.Numero.Value;
+            int repeticiones = this.txtNumeroRepeticiones.Numero.Value;
             int checkComprobar = 1;
             int repetido = 0;
             bool salirReg = false;
@@ -1141,7 +1138,7 @@ public class Periodicidad : PageBase
             if (primerRegistro.HasValue)
             {
                 this.dpFechaInicio.TextBoxResultado.Text = primerRegistro.Value.ToShortDateString();
-                this.dpFechaInicio.Fecha = new DateTime(primerRegistro.Value.Year, int.Parse(primerRegistro.Value.Month.ToString("00")), int.Parse(primerRegistro.Value.Day.ToString("00")));
+                this.dpFechaInicio.Fecha = new DateTime(primerRegistro.Value.Year, primerRegistro.Value.Month, primerRegistro.Value.Day);
             }
         }
         catch (Exception exc)
@@ -1329,7 +1326,7 @@ public class Periodicidad : PageBase
             switch (this.cboFrecuencia.SelectedValue.ToUpper())
             {
                 case "D":
-                    obj.INTERVALO = int.Parse(this.txtIntervaloDias.Numero.Value.ToString());
+                    obj.INTERVALO = this.txtIntervaloDias.Numero.Value;
                     obj.DIAS_SEMANA_FR = null;
                     obj.DIAS_SEMANA_MO = null;
                     obj.DIAS_SEMANA_SA = null;
@@ -1341,7 +1338,7 @@ public class Periodicidad : PageBase
                     obj.DIA_MES = null;
                     break;
                 case "S":
-                    obj.INTERVALO = int.Parse(this.txtIntervaloSemanas.Numero.Value.ToString());
+                    obj.INTERVALO = this.txtIntervaloSemanas.Numero.Value;
                     obj.DIAS_SEMANA_SU = this.chkDomingo.Checked;
                     obj.DIAS_SEMANA_MO = this.chkLunes.Checked;
                     obj.DIAS_SEMANA_TU = this.chkMartes.Checked;
@@ -1362,8 +1359,8 @@ public class Periodicidad : PageBase
                     obj.DIAS_SEMANA_WE = null;
                     if (this.rdbMensualOpcion1.Checked)
                     {
-                        obj.DIA_MES = int.Parse(this.txtDiaMes.Numero.Value.ToString());
-                        obj.INTERVALO = int.Parse(this.txtIntervaloMesesElDia.Numero.Value.ToString());
+                        obj.DIA_MES = this.txtDiaMes.Numero.Value;
+                        obj.INTERVALO = this.txtIntervaloMesesElDia.Numero.Value;
                         obj.ORDEN_MES = null;
                     }
                     else
@@ -1380,12 +1377,12 @@ public class Periodicidad : PageBase
                             obj.ORDEN_MES = ordenMes;
                         }
                         obj.DIA_MES = null;
-                        obj.INTERVALO = int.Parse(this.txtInteravaloMeses.Numero.Value.ToString());
+                        obj.INTERVALO = this.txtInteravaloMeses.Numero.Value;
                     }
                     break;
             }
 
-            obj.REPETICIONES = int.Parse(this.txtNumeroRepeticiones.Numero.Value.ToString());
+            obj.REPETICIONES = this.txtNumeroRepeticiones.Numero.Value;
             this.CalculaDatos(true);
             this.SetSessionObject("RESERVA", obj);
         }
