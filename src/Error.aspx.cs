@@ -18,7 +18,7 @@ public partial class Error : PageBase
     protected void Page_Load(object sender, EventArgs e)
     {
         Exception exception = null;
-        string lblDetalle = string.Empty;
+        string detalleError = string.Empty;
 
         if (!IsPostBack)
         {
@@ -37,13 +37,13 @@ public partial class Error : PageBase
 
             if (exception != null)
             {
-                lblDetalle = exception.ToString();
+                detalleError = exception.ToString();
 
                 //Deshabilitar el mostrar mensajes de error de la excepción
                 //Para ello hay que establecer MostrarDetalleError a false en el web.config
                 if (System.Configuration.ConfigurationManager.AppSettings["MostrarDetalleError"].ToString() == "true")
                 {
-                    lblDescError.Text = HttpUtility.HtmlEncode(lblDetalle);
+                    lblDescError.Text = HttpUtility.HtmlEncode(detalleError);
                 }
                 else
                 {
@@ -84,7 +84,7 @@ public partial class Error : PageBase
                 }
 
                 // The entry is built but never stored or written anywhere in this page.
-                Ralsara.LOG.LogEntry error = new Ralsara.LOG.LogEntry(Ralsara.LOG.LogType.Error, System.Configuration.ConfigurationManager.AppSettings["AplicacionNombre"].ToString(), sObjectSource, sObjectTarget, sEmail, lblDetalle);
+                Ralsara.LOG.LogEntry error = new Ralsara.LOG.LogEntry(Ralsara.LOG.LogType.Error, System.Configuration.ConfigurationManager.AppSettings["AplicacionNombre"].ToString(), sObjectSource, sObjectTarget, sEmail, detalleError);
             }
 
             // Both copies are cleared so a later visit to the page does not show or mail the same

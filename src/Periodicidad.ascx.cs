@@ -443,13 +443,13 @@ public class Periodicidad : PageBase
                         {
                             if (this.txtDiaMes.Numero != null && this.txtIntervaloMesesElDia.Numero != null)
                             {
-                                int diaInicio = this.txtDiaMes.Numero.Value;
+                                int diaMes = this.txtDiaMes.Numero.Value;
                                 int intervaloMeses = this.txtIntervaloMesesElDia.Numero.Value;
                                 repeticiones = this.txtNumeroRepeticiones.Numero.Value;
-                                int diaSemana = fechaInicio.Value.Day;
+                                int diaFechaInicio = fechaInicio.Value.Day;
                                 // A day that the start month does not have, for example 31 in
                                 // April, falls on the month's last day.
-                                DateTime fechaInicioRec = new DateTime(fechaInicioAux.Year, fechaInicioAux.Month, Math.Min(diaInicio, DateTime.DaysInMonth(fechaInicioAux.Year, fechaInicioAux.Month)));
+                                DateTime fechaInicioRec = new DateTime(fechaInicioAux.Year, fechaInicioAux.Month, Math.Min(diaMes, DateTime.DaysInMonth(fechaInicioAux.Year, fechaInicioAux.Month)));
                                 for (int i = 0; i < repeticiones; i++)
                                 {
                                     // If the chosen day has not passed yet in the start month, the
@@ -457,7 +457,7 @@ public class Periodicidad : PageBase
                                     // pushed intervaloMeses months ahead. For example, a start on
                                     // 20/03 with day 15, interval 1 and 3 repetitions gives 15/04,
                                     // 15/05 and 15/06.
-                                    if (diaInicio >= diaSemana && i == 0)
+                                    if (diaMes >= diaFechaInicio && i == 0)
                                     {
                                         fechaInicioAux = fechaInicioRec;
                                     }
@@ -468,7 +468,7 @@ public class Periodicidad : PageBase
                                         // again, so after a clamp (31/01 becomes 28/02) the next
                                         // occurrence is 31/03 and not 28/03.
                                         fechaInicioRec = fechaInicioRec.AddMonths(intervaloMeses);
-                                        fechaInicioRec = new DateTime(fechaInicioRec.Year, fechaInicioRec.Month, Math.Min(diaInicio, DateTime.DaysInMonth(fechaInicioRec.Year, fechaInicioRec.Month)));
+                                        fechaInicioRec = new DateTime(fechaInicioRec.Year, fechaInicioRec.Month, Math.Min(diaMes, DateTime.DaysInMonth(fechaInicioRec.Year, fechaInicioRec.Month)));
                                         fechaInicioAux = fechaInicioRec;
                                     }
                                     if (guardarRepeticiones)
@@ -577,12 +577,12 @@ public class Periodicidad : PageBase
                 bool cambiaPeriodoRep = false;
                 for (int j = 1; j <= DateTime.DaysInMonth(fechaAux.Year, fechaAux.Month); j++)
                 {
-                    DateTime obtenerDia = new DateTime(fechaAux.Year, fechaAux.Month, j);
+                    DateTime fechaDia = new DateTime(fechaAux.Year, fechaAux.Month, j);
 
                     switch (int.Parse(diaSemana))
                     {
                         case 1:
-                            if (obtenerDia.DayOfWeek == DayOfWeek.Monday)
+                            if (fechaDia.DayOfWeek == DayOfWeek.Monday)
                             {
                                 // For Monday the first-month check comes before the order count.
                                 // The other weekdays count first, but either way the ordenMes-th
@@ -621,7 +621,7 @@ public class Periodicidad : PageBase
                             }
                             break;
                         case 2:
-                            if (obtenerDia.DayOfWeek == DayOfWeek.Tuesday)
+                            if (fechaDia.DayOfWeek == DayOfWeek.Tuesday)
                             {
                                 if (orden == ordenMes)
                                 {
@@ -648,7 +648,7 @@ public class Periodicidad : PageBase
                             }
                             break;
                         case 3:
-                            if (obtenerDia.DayOfWeek == DayOfWeek.Wednesday)
+                            if (fechaDia.DayOfWeek == DayOfWeek.Wednesday)
                             {
                                 if (orden == ordenMes)
                                 {
@@ -675,7 +675,7 @@ public class Periodicidad : PageBase
                             }
                             break;
                         case 4:
-                            if (obtenerDia.DayOfWeek == DayOfWeek.Thursday)
+                            if (fechaDia.DayOfWeek == DayOfWeek.Thursday)
                             {
                                 if (orden == ordenMes)
                                 {
@@ -702,7 +702,7 @@ public class Periodicidad : PageBase
                             }
                             break;
                         case 5:
-                            if (obtenerDia.DayOfWeek == DayOfWeek.Friday)
+                            if (fechaDia.DayOfWeek == DayOfWeek.Friday)
                             {
                                 if (orden == ordenMes)
                                 {
@@ -729,7 +729,7 @@ public class Periodicidad : PageBase
                             }
                             break;
                         case 6:
-                            if (obtenerDia.DayOfWeek == DayOfWeek.Saturday)
+                            if (fechaDia.DayOfWeek == DayOfWeek.Saturday)
                             {
                                 if (orden == ordenMes)
                                 {
@@ -756,7 +756,7 @@ public class Periodicidad : PageBase
                             }
                             break;
                         case 7:
-                            if (obtenerDia.DayOfWeek == DayOfWeek.Sunday)
+                            if (fechaDia.DayOfWeek == DayOfWeek.Sunday)
                             {
                                 if (orden == ordenMes)
                                 {
@@ -820,9 +820,9 @@ public class Periodicidad : PageBase
                 // For example, a start of 20/01 with intervalo 2 restarts at 01/03. The recursion
                 // goes one level deeper each time the occurrence lands before that new start
                 // date.
-                DateTime fechaAux2 = fechaInicio.AddMonths(intervalo).Date;
-                fechaAux2 = new DateTime(fechaAux2.Year, fechaAux2.Month, 1);
-                this.CalculaDiaMensual(fechaAux2, guardarRepeticiones);
+                DateTime fechaReinicio = fechaInicio.AddMonths(intervalo).Date;
+                fechaReinicio = new DateTime(fechaReinicio.Year, fechaReinicio.Month, 1);
+                this.CalculaDiaMensual(fechaReinicio, guardarRepeticiones);
             }
         }
         catch (Exception exc)
@@ -845,7 +845,7 @@ public class Periodicidad : PageBase
             DateTime fechaAux = fechaInicio.Value;
             int intervalo = this.txtIntervaloSemanas.Numero.Value;
             int repeticiones = this.txtNumeroRepeticiones.Numero.Value;
-            int checkComprobar = 1;
+            int semana = 1;
             int repetido = 0;
             bool salirReg = false;
             DateTime? primerRegistro = null;
@@ -862,9 +862,9 @@ public class Periodicidad : PageBase
                         // example, with a Wednesday start, Wednesday and Friday ticked, intervalo
                         // 2 and 3 repetitions, the occurrences are on days 0, 2 and 14. The end
                         // date is then start + 14.
-                        if (checkComprobar > 1)
+                        if (semana > 1)
                         {
-                            fechaAux = fechaInicio.Value.AddDays((checkComprobar - 1) * 7 * intervalo);
+                            fechaAux = fechaInicio.Value.AddDays((semana - 1) * 7 * intervalo);
                             // primerRegistro is only taken in the first week (i == 0), so the
                             // picker is moved to the first ticked day on or after the start date.
                             if (i == 0 && !primerRegistro.HasValue)
@@ -876,7 +876,7 @@ public class Periodicidad : PageBase
                         {
                             // This is the first week, so the offset is just the box's position and
                             // intervalo plays no part yet.
-                            fechaAux = fechaInicio.Value.AddDays((checkComprobar - 1) * 7);
+                            fechaAux = fechaInicio.Value.AddDays((semana - 1) * 7);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -906,9 +906,9 @@ public class Periodicidad : PageBase
                 {
                     if (repetido < repeticiones)
                     {
-                        if (checkComprobar > 1)
+                        if (semana > 1)
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7 * intervalo) + 1);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7 * intervalo) + 1);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -916,7 +916,7 @@ public class Periodicidad : PageBase
                         }
                         else
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7) + 1);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7) + 1);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -943,9 +943,9 @@ public class Periodicidad : PageBase
                 {
                     if (repetido < repeticiones)
                     {
-                        if (checkComprobar > 1)
+                        if (semana > 1)
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7 * intervalo) + 2);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7 * intervalo) + 2);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -953,7 +953,7 @@ public class Periodicidad : PageBase
                         }
                         else
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7) + 2);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7) + 2);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -980,9 +980,9 @@ public class Periodicidad : PageBase
                 {
                     if (repetido < repeticiones)
                     {
-                        if (checkComprobar > 1)
+                        if (semana > 1)
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7 * intervalo) + 3);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7 * intervalo) + 3);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -990,7 +990,7 @@ public class Periodicidad : PageBase
                         }
                         else
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7) + 3);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7) + 3);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -1017,9 +1017,9 @@ public class Periodicidad : PageBase
                 {
                     if (repetido < repeticiones)
                     {
-                        if (checkComprobar > 1)
+                        if (semana > 1)
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7 * intervalo) + 4);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7 * intervalo) + 4);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -1027,7 +1027,7 @@ public class Periodicidad : PageBase
                         }
                         else
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7) + 4);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7) + 4);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -1054,9 +1054,9 @@ public class Periodicidad : PageBase
                 {
                     if (repetido < repeticiones)
                     {
-                        if (checkComprobar > 1)
+                        if (semana > 1)
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7 * intervalo) + 5);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7 * intervalo) + 5);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -1064,7 +1064,7 @@ public class Periodicidad : PageBase
                         }
                         else
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7) + 5);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7) + 5);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -1091,9 +1091,9 @@ public class Periodicidad : PageBase
                 {
                     if (repetido < repeticiones)
                     {
-                        if (checkComprobar > 1)
+                        if (semana > 1)
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7 * intervalo) + 6);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7 * intervalo) + 6);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -1101,7 +1101,7 @@ public class Periodicidad : PageBase
                         }
                         else
                         {
-                            fechaAux = fechaInicio.Value.AddDays(((checkComprobar - 1) * 7) + 6);
+                            fechaAux = fechaInicio.Value.AddDays(((semana - 1) * 7) + 6);
                             if (i == 0 && !primerRegistro.HasValue)
                             {
                                 primerRegistro = fechaAux;
@@ -1126,7 +1126,7 @@ public class Periodicidad : PageBase
                 }
                 // This advances to the next repeating week. The flag is checked after the
                 // increment, so leaving in mid-week still ends the outer loop.
-                checkComprobar++;
+                semana++;
                 if (salirReg)
                 {
                     break;
